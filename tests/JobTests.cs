@@ -110,7 +110,7 @@ namespace CpusStandardizationByGLM.Tests {
             Assert.False(env.RExists());
 
             Directory.CreateDirectory(dir_ + "i386");
-            File.Copy(RBinPath() + "R.dll", dir_ + "i386/R.dll");
+            File.WriteAllText(dir_ + "i386/R.dll", "");
             env.RBinPath = dir_ + "i386/";
             Assert.False(env.RExists());
             Assert.Equal("", env.RBinPath);

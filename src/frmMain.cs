@@ -184,7 +184,6 @@ namespace CpusStandardizationByGLM {
                     if (key != null) {
                         // インストールパスをレジストリから取得する
                         string installPath = (string)key.GetValue("InstallPath");
-                        string currentVersion = (string)key.GetValue("Current Version");
 
                         // The bin subfolder must match the bitness of this process, because a
                         // 32-bit process cannot load a 64-bit R.dll and the reverse also fails.

@@ -305,9 +305,9 @@ namespace CpusStandardizationByGLM {
 
                 if (RPath != null && RPath.Length > 0) {
                     foreach (string r in RPath) {
-                        string[] dlls = System.IO.Directory.GetDirectories(r, arc, SearchOption.AllDirectories);
-                        if (dlls != null && dlls.Length > 0) {
-                            foreach (string a in dlls) {
+                        string[] archDirs = System.IO.Directory.GetDirectories(r, arc, SearchOption.AllDirectories);
+                        if (archDirs != null && archDirs.Length > 0) {
+                            foreach (string a in archDirs) {
                                 RDll = System.IO.Directory.GetFiles(a, "R.dll", SearchOption.AllDirectories);
                                 if (RDll != null && RDll.Length > 0) {
                                     // When one architecture folder holds several R.dll files, the

@@ -69,8 +69,9 @@ namespace CpusStandardizationByGLM {
         /// </summary>
         private void convertToTsv(string xlsxFile) {
 
+            ClosedXML.Excel.XLWorkbook xls = null;
             try {
-                ClosedXML.Excel.XLWorkbook xls = new ClosedXML.Excel.XLWorkbook(xlsxFile);
+                xls = new ClosedXML.Excel.XLWorkbook(xlsxFile);
                 ClosedXML.Excel.IXLWorksheet sheet = xls.Worksheets.First();
 
                 ClosedXML.Excel.IXLRow firstRow = sheet.FirstRow();
@@ -91,7 +92,8 @@ namespace CpusStandardizationByGLM {
                         Boolean emptyRow = true;
 
                         foreach (ClosedXML.Excel.IXLCell c in cells) {
-                            string value = c.GetString().Trim();
+                            // R reads the file with a point as the decimal mark, whatever the locale.
+                            string value = c.Value.ToString(System.Globalization.CultureInfo.InvariantCulture).Trim();
                             if (value.Equals("")) {
                                 break;
                             }
@@ -122,6 +124,12 @@ namespace CpusStandardizationByGLM {
                 Application.DoEvents();
 
             } catch (Exception e) {
+                if (xls != null) {
+                    xls.Dispose();
+                }
+                // The folder has already changed, so the last conversion's files no longer apply.
+                btnRun.Enabled = false;
+                btnOutput.Enabled = false;
 
                 lblMsg.Text = "convert error";
                 Application.DoEvents();
@@ -397,6 +405,7 @@ namespace CpusStandardizationByGLM {
             // needed before output can be created again.
             createOutputDocx();
             createOutputXlsx();
+            btnOutput.Enabled = false;
 
             lblMsg.Text = "OUTPUT is finished";
             Application.DoEvents();
@@ -425,7 +434,7 @@ namespace CpusStandardizationByGLM {
                             if (i.Equals(0)) {
                                 row.Cell(i + 1).SetValue(int.Parse(cells[i].Replace("\"", "")));
                             } else {
-                                row.Cell(i + 1).SetValue(double.Parse(cells[i].Replace("\"", "")));
+                                row.Cell(i + 1).SetValue(double.Parse(cells[i].Replace("\"", ""), System.Globalization.CultureInfo.InvariantCulture));
                             }
                         }
                     }

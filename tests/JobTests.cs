@@ -187,6 +187,7 @@ namespace CpusStandardizationByGLM.Tests {
             Call("btnOutput_Click", null, EventArgs.Empty);
 
             Assert.Equal("OUTPUT is finished", Message);
+            Assert.False(Field<Button>("btnOutput").Enabled);
             using (WordprocessingDocument doc = WordprocessingDocument.Open(dir_ + "catch_OUTPUT.docx", false)) {
                 W.Body body = doc.MainDocumentPart.Document.Body;
                 W.TableRow[] rows = body.Elements<W.Table>().Single().Elements<W.TableRow>().ToArray();
@@ -207,6 +208,25 @@ namespace CpusStandardizationByGLM.Tests {
             }
             foreach (string file in new[] { "ANOVA and r2 GOT LOT.csv", "Standardized CPUE0.1mean(CPUE) GOT LOT.csv", "plot.emf", "hist.emf", "qqplot.emf" }) {
                 Assert.False(File.Exists(dir_ + file), file);
+            }
+        }
+
+        [Fact]
+        public void CreateOutputUnderACommaDecimalCultureKeepsTheCpueValues() {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try {
+                Start();
+                Import(MakeWorkbook());
+                Call("btnRun_Click", null, EventArgs.Empty);
+                string[] first = File.ReadAllLines(dir_ + "Standardized CPUE0.1mean(CPUE) GOT LOT.csv")[1].Split(',');
+                Call("btnOutput_Click", null, EventArgs.Empty);
+
+                using (XLWorkbook book = new XLWorkbook(dir_ + "catch_OBS+EST CPUE with 95%CI.xlsx")) {
+                    Assert.Equal(double.Parse(first[2], System.Globalization.CultureInfo.InvariantCulture), book.Worksheets.First().Cell(2, 3).GetValue<double>());
+                }
+            } finally {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
             }
         }
 
